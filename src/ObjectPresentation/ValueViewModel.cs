@@ -326,7 +326,16 @@ namespace ObjectPresentation
             {
                 if (a == null)
                     continue;
-                foreach (var t in a.GetTypes())
+                Type[] types;
+                try
+                {
+                    types = a.GetTypes();
+                }
+                catch (ReflectionTypeLoadException e)
+                {
+                    types = e.Types.Where(t => t != null).ToArray();   // the types that did load
+                }
+                foreach (var t in types)
                 {
                     if ((t.IsSubclassOf(baseType) || t.GetInterfaces().Contains(baseType)) && !t.IsAbstract)
                         res.Add(t);
@@ -363,6 +372,7 @@ namespace ObjectPresentation
         }
         protected virtual void OnSelectedCompatibleTypeChanged(Type oldValue, Type newValue)
         {
+            OnDataTemplatesChanged(DataTemplates, DataTemplates);   // reselect ValueDataTemplate for the new type
             if (newValue == null)
                 return;
             GenerateSubFieldsIfNeeded();
@@ -450,7 +460,7 @@ namespace ObjectPresentation
             get 
             {
                 var t = SelectedCompatibleType;
-                return t != null ? !t.IsValueType : false;
+                return t != null ? !t.IsValueType || Nullable.GetUnderlyingType(t) != null : false;
             }
         }
         #endregion IsNullable

@@ -119,7 +119,9 @@ namespace ObjectPresentation {
 
         private static void AddInterfaceMethods(Type interfaceType, List<MethodInfo> methodInfos) {
             foreach(var mi in interfaceType.GetMethods()) {
-                methodInfos.Add(mi);
+                if(!methodInfos.Contains(mi)) { /// GetInterfaces returns every ancestor, so a shared one is reached more than once
+                    methodInfos.Add(mi);
+                }
             }
             foreach(var nextInterface in interfaceType.GetInterfaces()) {
                 AddInterfaceMethods(nextInterface, methodInfos);

@@ -199,7 +199,7 @@ namespace ObjectPresentation {
             }
         }
 
-        public event RoutedEventHandler MethodInvoked {
+        public event RoutedEventHandler CurrentMethodResultChanged {
             add {
                 AddHandler(CurrentMethodResultChangedEvent, value);
             }

@@ -50,7 +50,7 @@ namespace ObjectPresentation {
         public static readonly RoutedEvent BeforeClickEvent = EventManager.RegisterRoutedEvent("BeforeClick",
             RoutingStrategy.Bubble, typeof(RoutedEventHandler), typeof(SuspendedButton));
 
-        public event RoutedEventHandler MethodResultShown {
+        public event RoutedEventHandler BeforeClick {
             add {
                 AddHandler(BeforeClickEvent, value);
             }

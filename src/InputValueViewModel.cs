@@ -18,7 +18,7 @@ namespace ObjectPresentation {
             IsNull = true;
         }
         /// <inheritDoc />
-        protected override void OnValueTypeChanged(System.Type oldValue, System.Type newValue) {
+        protected override void OnValueTypeChanged(Type oldValue, Type newValue) {
             base.OnValueTypeChanged(oldValue, newValue);
             if(IsBoolean) {
                 Value = false;
@@ -310,7 +310,7 @@ namespace ObjectPresentation {
             if(_value != null && compType != null && compType.IsEnum) {
                 var vals = Enum.GetValues(compType);
                 foreach(var val in vals) {
-                    if(Enum.GetName(compType, val) == (_value.ToString())) {
+                    if(Enum.GetName(compType, val) == _value.ToString()) {
                         return val;
                     }
                 }
@@ -333,15 +333,14 @@ namespace ObjectPresentation {
             if(ValueLevel > MaxValueLevel) { /// too deep to parse, let's stop recursion
                 return;
             }
-            var orgVal = value;
-            IsNull = orgVal == null;
-            if(orgVal == null) {
+            IsNull = value == null;
+            if(value == null) {
                 SubFields.Clear();
                 CollectionElements.Clear();
                 return;
             }
             if(SelectedCompatibleType == null || IsCollection || HasSubFields) {
-                var t = orgVal.GetType();
+                var t = value.GetType();
                 if(ValueType == null) {
                     ValueType = t;
                 }
@@ -351,8 +350,8 @@ namespace ObjectPresentation {
             }
             if(HasSubFields || IsCollection) {
                 _needToNotifyOnValueChanged = false;
-                UpdateSubFields(orgVal);
-                UpdateCollectionElements(orgVal);
+                UpdateSubFields(value);
+                UpdateCollectionElements(value);
                 _needToNotifyOnValueChanged = true;
             }
         }

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Threading;
-using System.Reflection;
 
 namespace ObjectPresentation {
     /// <summary>
@@ -94,8 +93,7 @@ namespace ObjectPresentation {
             if(ObjectInstance == null) {
                 return;
             }
-            var ip = ObjectInstance.GetType().GetMethods() as IEnumerable<MethodInfo>;
-            foreach(var mi in ip) {
+            foreach(var mi in ObjectInstance.GetType().GetMethods()) {
                 if(mi.IsSpecialName) { /// skip special methods getters/setters/constructors/etc
                     continue;
                 }

@@ -577,12 +577,12 @@ namespace ObjectPresentation
                 ValueLevel = ValueLevel + 1,
                 ValueType = nvvt,
                 IsRemovable = true,
-                Removed = new Action<ValueViewModel>(OnCollectionElementRemoved),
+                Removed = OnCollectionElementRemoved,
                 KnownTypes = KnownTypes,
                 AutoGenerateCompatibleTypes = AutoGenerateCompatibleTypes,
                 DataTemplates = DataTemplates,
             };
-            nvvm.PropertyChanged += new PropertyChangedEventHandler(NotifyOnValueChangedIfNeeded);
+            nvvm.PropertyChanged += NotifyOnValueChangedIfNeeded;
             CollectionElements.Add(nvvm);
             if (notifyValueChanged)
                 NotifyPropertyChanged("Value");

@@ -163,9 +163,9 @@ namespace ObjectPresentation {
         /// <returns>
         /// An object of <see cref="SelectedCompatibleType"/> type that was filled
         /// with <see cref="CollectionElements"/>. It can be
-        /// an <see cref="F:ObjectPresentation.TypeCategory.Array"/> , or
-        /// an <see cref="F:ObjectPresentation.TypeCategory.IDictionary"/> , or
-        /// an <see cref="F:ObjectPresentation.TypeCategory.IList"/> , or
+        /// an <see cref="T:System.Array"/> , or
+        /// an <see cref="T:System.Collections.IDictionary"/> , or
+        /// an <see cref="T:System.Collections.IList"/> , or
         /// any other collection.
         /// This method returns <c>null</c> if the object can't be created
         /// or <see cref="SelectedCompatibleType"/> is <c>null</c>.

@@ -8,7 +8,7 @@ using System.Collections.ObjectModel;
 
 namespace ObjectPresentation {
     /// <summary>
-    /// Represents a <see cref="T:System.Windows.Control"/> control that allows working with
+    /// Represents a <see cref="T:System.Windows.Controls.Control"/> control that allows working with
     /// methods of an interface and an instance of a class to these methods can be applied.
     /// </summary>
     public class InterfacePresenter : Control {

@@ -6,7 +6,7 @@ using System.Windows.Threading;
 
 namespace ObjectPresentation {
     /// <summary>
-    /// Represents a <see cref="T:System.Windows.Control"/> that displays the methods and miscellaneous members of
+    /// Represents a <see cref="T:System.Windows.Controls.Control"/> that displays the methods and miscellaneous members of
     /// an instance of a class and allows invoking methods and receiving the return values.
     /// </summary>
     [TemplatePart(Name = "PART_InterfacePresenter", Type = typeof(InterfacePresenter))]

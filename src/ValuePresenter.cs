@@ -3,7 +3,7 @@ using System.Windows.Controls;
 
 namespace ObjectPresentation {
     /// <summary>
-    /// Represents a <see cref="T:System.Windows.Control"/> that presents a value read-only through a value view model.
+    /// Represents a <see cref="T:System.Windows.Controls.Control"/> that presents a value read-only through a value view model.
     /// </summary>
     public class ValuePresenter : Control {
         public static readonly DependencyProperty ValueProperty;

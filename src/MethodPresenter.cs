@@ -376,6 +376,7 @@ namespace ObjectPresentation
             // invoke method
             _invokeMethodThread = new Thread(() =>
             {
+                var thread = Thread.CurrentThread;
                 var aborted = false;
                 OutputValueViewModel methodReturnValue = null;
                 OutputValueViewModel methodException = null;
@@ -454,8 +455,9 @@ namespace ObjectPresentation
                             // set as current
                             CurrentMethodResult = r;
 
-                            // set state as invoked
-                            IsInvoking = false;
+                            // set state as invoked, unless a later invocation is running
+                            if (_invokeMethodThread == null || _invokeMethodThread == thread)
+                                IsInvoking = false;
 
                             // raise event
                             var eaResult = new MethodInvokedRoutedEventArgs(MethodInvokedEvent)
@@ -466,7 +468,8 @@ namespace ObjectPresentation
                         }));
                 }
 
-                _invokeMethodThread = null;
+                // clear only this invocation's thread, not a later one
+                Interlocked.CompareExchange(ref _invokeMethodThread, null, thread);
             });
 
             _invokeMethodThread.Start();
@@ -532,9 +535,10 @@ namespace ObjectPresentation
 
         private void StopInvokeMethod()
         {
-            if (_invokeMethodThread != null)
+            var thread = _invokeMethodThread;
+            if (thread != null)
             {
-                _invokeMethodThread.Abort();
+                thread.Abort();
                 _invokeMethodThread = null;
             }
 

@@ -55,9 +55,7 @@ namespace ObjectPresentation
         protected virtual void OnValueTypeChanged(Type oldValue, Type newValue)
         {
             IsByRef = false;
-            if (newValue == null)
-                return;
-            if (newValue.IsByRef)
+            if (newValue != null && newValue.IsByRef)
             {
                 _valueType = newValue.GetElementType();
                 IsByRef = true;
@@ -286,10 +284,10 @@ namespace ObjectPresentation
         protected void UpdateCompatibleTypes()
         {
             CompatibleTypes.Clear();
-            if (ValueType == null)
-                return;
-            GetCompatibleTypes(ValueType).ForEach(t => CompatibleTypes.Add(t));
+            if (ValueType != null)
+                GetCompatibleTypes(ValueType).ForEach(t => CompatibleTypes.Add(t));
             SelectedCompatibleType = CompatibleTypes.FirstOrDefault();
+            NotifyPropertyChanged("HasAdditionalCompatibleTypes");
         }
 
         List<Type> GetCompatibleTypes(Type baseType)
@@ -373,6 +371,7 @@ namespace ObjectPresentation
         protected virtual void OnSelectedCompatibleTypeChanged(Type oldValue, Type newValue)
         {
             OnDataTemplatesChanged(DataTemplates, DataTemplates);   // reselect ValueDataTemplate for the new type
+            NotifyPropertyChanged("SelectedCompatibleType");
             if (newValue == null)
                 return;
             GenerateSubFieldsIfNeeded();
